@@ -1,0 +1,1 @@
+//MainWindow.xaml.cs
