@@ -28,13 +28,20 @@ namespace ControlLibrary
         private const int SW_SHOWNORMAL = 1;
 
         [StructLayout(LayoutKind.Sequential)]
+        private struct POINT
+        {
+            public int X;
+            public int Y;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
         private struct WINDOWPLACEMENT
         {
             public int length;
             public int flags;
             public int showCmd;
-            public long ptMinPosition;
-            public long ptMaxPosition;
+            public POINT ptMinPosition;
+            public POINT ptMaxPosition;
             public NativeMethods.RECT rcNormalPosition;
         }
 
