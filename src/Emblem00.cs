@@ -442,7 +442,7 @@ namespace Emblem
             {
                 // ドラッグ中
                 _isDrag = true;
-                _dragOffset = e.GetPosition(element);
+                _dragOffset = e.GetPosition(this.VisualParent as UIElement);
 
                 // Capture keeps MouseMove and MouseLeftButtonUp arriving even if the pointer
                 // leaves the piece.

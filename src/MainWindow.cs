@@ -640,6 +640,7 @@ namespace Emblem {
 
         private void SetBackColor() {
             if( Transparency ) {
+                _Maximized = WindowState.Maximized == WindowState;
                 SetTransparent();
 
                 expButton.Foreground = Brushes.White;
@@ -656,10 +657,8 @@ namespace Emblem {
         /// img plus a yyyyMMddHHmmss timestamp in the Pictures folder.
         /// </summary>
         private void CaptureScreen( Boolean board = true ) {
-            var dpi = Libs.GetDpi( Handle );
-
             var p0 = this.PointToScreen( new Point( 0, 0 ) );
-            var p1 = this.PointToScreen( new Point( canvas.ActualWidth * dpi.DpiScaleX, canvas.ActualHeight * dpi.DpiScaleY ) );
+            var p1 = this.PointToScreen( new Point( canvas.ActualWidth, canvas.ActualHeight ) );
 
             // The smaller coordinates are taken as the corner so the rectangle stays valid when
             // the two points come out in reverse order.
