@@ -1175,9 +1175,9 @@ namespace Emblem {
                     Int32 x = ( RectType.L != type ? no % 6 : no ) * size;
                     Int32 y = ( RectType.S == type ? no / 6 : ( RectType.M == type ? no / 6 + 3 : 6 ) ) * size;
 
-                    Int32 done = RectType.S == type ? 0 : RectType.M == type ? _EndKey : 0;
+                    Int32 angle = RectType.S == type ? 0 : RectType.M == type ? 45 : 0;
 
-                    em.Animated( em.Pos, new Point(x, y), true, done, second );
+                    em.Animated( em.Pos, new Point(x, y), true, angle, second );
 
                     no++;
                 }
