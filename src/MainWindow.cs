@@ -965,16 +965,16 @@ namespace Emblem {
         /// </summary>
         private void ActionMode_SelectionChanged( object sender, SelectionChangedEventArgs e ) {
             App._Easing = _action.SelectedIndex;
-            App._Paint = ( 1 == _action.SelectedIndex );
+            App._Paint = ( (Int32)ActionMode.PaintON == _action.SelectedIndex );
 
             if( !_EnableChange ) {
                 return;
             }
 
-            if( 2 == _action.SelectedIndex ) {
+            if( (Int32)ActionMode.FaceChange == _action.SelectedIndex ) {
                 ChangeColor( clrFace );
 
-            } else if( 3 == _action.SelectedIndex ) {
+            } else if( (Int32)ActionMode.BackChange == _action.SelectedIndex ) {
                 SetBackColor();
             }
         }
@@ -989,10 +989,10 @@ namespace Emblem {
             if( null != item ) {
                 Properties.Settings.Default.PaintColor = clrFace = item.Code;
 
-                if( 2 == _action.SelectedIndex ) {
+                if( (Int32)ActionMode.FaceChange == _action.SelectedIndex ) {
                     ChangeColor( clrFace );
                     
-                } else if( 3 == _action.SelectedIndex ) {
+                } else if( (Int32)ActionMode.BackChange == _action.SelectedIndex ) {
                     Properties.Settings.Default.BackColor = clrBack = item.Code;
                     Transparency = ( Colors.Transparent == clrBack );
                     SetBackColor();
