@@ -465,16 +465,14 @@ namespace Emblem
 
             // The position is read against the parent, since the piece itself moves under the
             // pointer.
-            UIElement uiElement = this.VisualParent as UIElement;
-
-            Point Pos = e.GetPosition(uiElement);
+            Point pos = e.GetPosition(this.VisualParent as UIElement);
 
             // Changes the base value only; while a move animation is still running it overrides
             // the drag.
-            _offset.X += Pos.X - _dragOffset.X;
-            _offset.Y += Pos.Y - _dragOffset.Y;
+            _offset.X += pos.X - _dragOffset.X;
+            _offset.Y += pos.Y - _dragOffset.Y;
 
-            _dragOffset = Pos;
+            _dragOffset = pos;
             return;
 
         }

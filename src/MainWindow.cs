@@ -283,9 +283,9 @@ namespace Emblem {
         private void MainWindow_Loaded(object sender, RoutedEventArgs e) {
             _Theme.Setup(this, false, true, false);
 
-            PresentationSource k = PresentationSource.FromVisual(this);
-            if( k != null && k.CompositionTarget != null ) {
-                this.SystemDpi = k.CompositionTarget.TransformToDevice.M11;
+            PresentationSource source = PresentationSource.FromVisual(this);
+            if( source != null && source.CompositionTarget != null ) {
+                this.SystemDpi = source.CompositionTarget.TransformToDevice.M11;
             }
 
             System.Windows.Interop.HwndSource.FromHwnd( Handle ).AddHook( new System.Windows.Interop.HwndSourceHook( WndProc ) );
@@ -462,9 +462,8 @@ namespace Emblem {
             Close();
         }
         public System.Windows.Controls.Primitives.CustomPopupPlacement[] placePopup( Size popupSize, Size targetSize, Point offset ) {
-            var ttp = new System.Windows.Controls.Primitives.CustomPopupPlacement( new Point( 0, 0 ), System.Windows.Controls.Primitives.PopupPrimaryAxis.Vertical );
-            var ettp = new System.Windows.Controls.Primitives.CustomPopupPlacement[] { ttp };
-            return ettp;
+            var placement = new System.Windows.Controls.Primitives.CustomPopupPlacement( new Point( 0, 0 ), System.Windows.Controls.Primitives.PopupPrimaryAxis.Vertical );
+            return new System.Windows.Controls.Primitives.CustomPopupPlacement[] { placement };
         }
 
         /// <summary>
@@ -579,10 +578,10 @@ namespace Emblem {
                 var ady = Top * SystemDpi - screen.Top;
                 
                 Libs.BorderSize( out var cx, out var cy, 2 );
-                var adxe = adx + cx * ratio;
+                adx += cx * ratio;
                 ady += cy * ratio;
 
-                var ofx = adxe / screen.Width;
+                var ofx = adx / screen.Width;
                 var ofy = ady / screen.Height;
 
                 var ox = size.Width / screen.Width;
@@ -591,16 +590,14 @@ namespace Emblem {
                 // A maximised window has no frame offset horizontally. The view starts below the
                 // caption height, and only the remaining height of the screen is shown.
                 if( _Maximized ) {
-                    Libs.BorderSize( out var cxw, out var cyw, 0 );
-                    var adxw = 0.0;
-                    var adyw = (Double)cyw;
+                    Libs.BorderSize( out _, out var cyw, 0 );
 
-                    ady = adyw;
-                    ofx = adxw / screen.Width;
+                    ady = cyw;
+                    ofx = 0.0;
                     ofy = ady / screen.Height;
 
                     ox = 1.0;
-                    oy = (Double)( screen.Height - ady ) / screen.Height;
+                    oy = ( screen.Height - ady ) / screen.Height;
                 }
 
                 brs = new ImageBrush( imageSource );
@@ -628,9 +625,7 @@ namespace Emblem {
         }
 
         private void SetTransparent() {
-            ImageBrush brs = null;
-
-            if( !GetBackground( out brs, new Size( this.Width, this.Height ) ) ) {
+            if( !GetBackground( out var brs, new Size( this.Width, this.Height ) ) ) {
                 myGrid.Background = Brushes.Black;
                 Transparency = false;
                 return;
@@ -681,8 +676,7 @@ namespace Emblem {
                         System.Windows.Clipboard.SetDataObject( bmp, true );
                     } else {
                         var path = Environment.GetFolderPath( Environment.SpecialFolder.MyPictures );
-                        var now = DateTime.Now;
-                        var fileName = string.Format( "img{0:yyyyMMddHHmmss}", now );
+                        var fileName = string.Format( "img{0:yyyyMMddHHmmss}", DateTime.Now );
                         bmp.Save( System.IO.Path.ChangeExtension( System.IO.Path.Combine( path, fileName ), "png" ), ImageFormat.Png );
                     }
                 }
